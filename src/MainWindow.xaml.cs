@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ValviTec.Models;
-using ValviTec.Services;
 using ValviTec.Views;
 
 namespace ValviTec;
