@@ -44,9 +44,8 @@ namespace ValviTec.Views
             {
                 Point position = e.GetPosition(null);
                 // A drag starts only once the pointer has moved past the system drag threshold on
-                // either axis. _dragStartPoint is set only in ModuleButton_PreviewMouseDown, so if
-                // that handler is not attached, the distance is measured from its default of
-                // (0,0).
+                // either axis, measured from _dragStartPoint, which ModuleButton_PreviewMouseDown
+                // sets when the button is pressed.
                 if (
                     Math.Abs(position.X - _dragStartPoint.X) < SystemParameters.MinimumHorizontalDragDistance
                     && Math.Abs(position.Y - _dragStartPoint.Y) < SystemParameters.MinimumVerticalDragDistance
