@@ -516,8 +516,10 @@ namespace ValviTec.Views
                 {
                     // DoDragDrop blocks until the drop ends. _draggedSection is cleared only by a
                     // completed Section_Drop, so after a cancelled drag it keeps the old section
-                    // until the next drag replaces it.
+                    // until the next drag replaces it. The insert index starts empty for each drag, so
+                    // a target left over from a cancelled drag is never used.
                     _draggedSection = section;
+                    _dragInsertIndex = -1;
                     DragDrop.DoDragDrop(section, section, DragDropEffects.Move);
                 }
             }
@@ -531,14 +533,18 @@ namespace ValviTec.Views
                 return;
 
             // The drop position is the index of the section under the pointer. When the pointer is
-            // over the dragged section itself, the last index found is kept, so a drop there still
-            // moves the section to that earlier target.
+            // back over the dragged section itself, the index is cleared, so a drop there leaves the
+            // section in place.
             int targetIndex = WritingCanvas.Children.IndexOf(targetSection);
             int draggedIndex = WritingCanvas.Children.IndexOf(_draggedSection);
 
             if (draggedIndex != targetIndex)
             {
                 _dragInsertIndex = targetIndex;
+            }
+            else
+            {
+                _dragInsertIndex = -1;
             }
 
             e.Effects = DragDropEffects.Move;
@@ -547,8 +553,8 @@ namespace ValviTec.Views
 
         private void Section_Drop(object sender, DragEventArgs e)
         {
-            // A negative insert index means no valid target was recorded during the drag, and the
-            // drop is ignored.
+            // A negative insert index means no other section is the target, and the drop is
+            // ignored.
             if (!_isArrangeMode || _draggedSection == null || _dragInsertIndex < 0)
                 return;
 
