@@ -821,7 +821,7 @@ namespace ValviTec.Views
             }
         }
 
-        private void SongTake_Click(object sender, RoutedEventArgs e)
+        private void Export_Click(object sender, RoutedEventArgs e)
         {
             var saveFileDialog = new Microsoft.Win32.SaveFileDialog
             {
