@@ -618,15 +618,15 @@ namespace ValviTec.Views
                 // Every StackPanel child is scanned, but only the lines panel holds StackPanel
                 // rows whose first child is a Grid, so the header row and the Add Line button
                 // contribute nothing.
-                foreach (object lineRowObj in stack.Children)
+                foreach (object sectionChildObj in stack.Children)
                 {
                     
-                    if (lineRowObj is StackPanel linesPanel)
+                    if (sectionChildObj is StackPanel linesPanel)
                     {
-                        foreach (object wordRowObj in linesPanel.Children)
+                        foreach (object lineRowObj in linesPanel.Children)
                         {
                             if (
-                                wordRowObj is StackPanel lineRow
+                                lineRowObj is StackPanel lineRow
                                 && lineRow.Children.Count > 0
                                 && lineRow.Children[0] is Grid wordGrid
                             )
