@@ -417,7 +417,7 @@ namespace ValviTec.Views
                 else
                 {
                     string? input = PromptPassword("Unlock Line", "Enter password to unlock:");
-                    string? correct = (wordGrid.Children[0] as TextBox)?.Tag as string;
+                    string? correct = tb.Tag as string;
                     if (input == correct)
                     {
                         foreach (var child in wordGrid.Children)
